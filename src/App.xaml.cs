@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace UseUwpApiWPF
+{
+    public partial class App : Application
+    {
+    }
+}
