@@ -31,7 +31,10 @@ namespace UseUwpApiWPF
             WorkingProgressBar.Visibility = Visibility.Collapsed;
         }
 
-        async private void LoadToInkStrokeContainerButton_Click(object sender, RoutedEventArgs e)
+        async private void LoadToInkStrokeContainerButton_Click(object sender, RoutedEventArgs e) => await LoadToInkStrokeContainerAsync();
+
+        // Returns a task, so that Shortcut 1-3 can wait for the load to finish.
+        async private System.Threading.Tasks.Task LoadToInkStrokeContainerAsync()
         {
             MyProgressBar.IsIndeterminate = true;
             var openFileDialog = new Microsoft.Win32.OpenFileDialog { Filter = "GIF with embedded ISF(*gif,*.gifmss)|*.gif;*.gifmss" };
@@ -83,7 +86,11 @@ namespace UseUwpApiWPF
             if (WPFInkCanvas.CanPaste())
             {
                 WPFInkCanvas.Paste(new System.Windows.Point(0, 0));
-                // Reading index Count − 1 assumes the paste added at least one stroke.
+            }
+            // The clipboard may hold text or XAML instead of ink, so the last stroke is read only
+            // when the paste added one.
+            if (WPFInkCanvas.Strokes.Count > 0)
+            {
                 var stroke = WPFInkCanvas.Strokes[WPFInkCanvas.Strokes.Count - 1];
                 PasteFromClipboardTextBox.Text = stroke.GetBezierStylusPoints()[0].X.ToString() + " " + stroke.GetBezierStylusPoints()[0].Y.ToString() + " " + stroke.DrawingAttributes.Width.ToString() + " " + stroke.DrawingAttributes.Height.ToString() + " last stroke's information";
                 var strokes = new StrokeCollection();
@@ -140,12 +147,12 @@ namespace UseUwpApiWPF
             MyProgressBar.IsIndeterminate = false;
         }
 
-        private void Shortcut123Button_Click(object sender, RoutedEventArgs e)
+        async private void Shortcut123Button_Click(object sender, RoutedEventArgs e)
         {
             WorkingProgressBar.IsIndeterminate = true;
-            // These three calls run in the order of steps 1 to 3 on the same container, so the
-            // marker is added after the loaded strokes.
-            LoadToInkStrokeContainerButton_Click(new object(), new RoutedEventArgs());
+            // These three calls run in the order of steps 1 to 3 on the same container. The load
+            // is awaited, so the marker is added after the loaded strokes.
+            await LoadToInkStrokeContainerAsync();
             MarkerButton_Click(new object(), new RoutedEventArgs());
             CopyToClipboardFromInkStrokeContainerButton_Click(new object(), new RoutedEventArgs());
             WorkingProgressBar.IsIndeterminate = false;
