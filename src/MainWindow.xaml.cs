@@ -201,26 +201,26 @@ namespace UseUwpApiWPF
                     rtb.Render(dg);
 
                     // png等の出力フォーマットに変換
-                    BitmapEncoder encorder = null;
+                    BitmapEncoder encoder = null;
                     switch (extension)
                     {
                         case ".png":
-                            encorder = new PngBitmapEncoder();
+                            encoder = new PngBitmapEncoder();
                             break;
                         case ".jpg":
-                            encorder = new JpegBitmapEncoder();
+                            encoder = new JpegBitmapEncoder();
                             break;
                         // Any extension other than .png or .jpg is written as BMP.
                         default:
-                            encorder = new BmpBitmapEncoder();
+                            encoder = new BmpBitmapEncoder();
                             break;
 
                     }
-                    encorder.Frames.Add(BitmapFrame.Create(rtb));
+                    encoder.Frames.Add(BitmapFrame.Create(rtb));
 
                     // ファイルに出力
                     var stream = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
-                    encorder.Save(stream);
+                    encoder.Save(stream);
                     stream.Close();
                 }
             }
@@ -255,8 +255,8 @@ namespace UseUwpApiWPF
                     WPFInkCanvas.Paste(new System.Windows.Point(width / 2 - positionX, height / 2 - positionY));
                 }
 
-                var agaraMarker = WPFInkCanvas.Strokes[WPFInkCanvas.Strokes.Count - 1];
-                AnalyzeMarkerButtonTextBox.Text = agaraMarker.GetBezierStylusPoints()[0].X.ToString() + " " + agaraMarker.GetBezierStylusPoints()[0].Y.ToString() + " " + agaraMarker.DrawingAttributes.Width.ToString() + " " + agaraMarker.DrawingAttributes.Height.ToString() + " last stroke's information";
+                var movedMarker = WPFInkCanvas.Strokes[WPFInkCanvas.Strokes.Count - 1];
+                AnalyzeMarkerButtonTextBox.Text = movedMarker.GetBezierStylusPoints()[0].X.ToString() + " " + movedMarker.GetBezierStylusPoints()[0].Y.ToString() + " " + movedMarker.DrawingAttributes.Width.ToString() + " " + movedMarker.DrawingAttributes.Height.ToString() + " last stroke's information";
                 var strokes = new StrokeCollection();
                 strokes.Add(WPFInkCanvas.Strokes[WPFInkCanvas.Strokes.Count - 1]);
                 WPFInkCanvas.Select(strokes);
@@ -306,8 +306,8 @@ namespace UseUwpApiWPF
                 }
                 // The last canvas stroke comes from the last container stroke. After steps 1 and
                 // 2, that is the marker.
-                var stroke0 = WPFInkCanvas.Strokes[WPFInkCanvas.Strokes.Count - 1];
-                PasteFromClipboardTextBox.Text = stroke0.GetBezierStylusPoints()[0].X.ToString() + " " + stroke0.GetBezierStylusPoints()[0].Y.ToString() + " " + stroke0.DrawingAttributes.Width.ToString() + " " + stroke0.DrawingAttributes.Height.ToString() + " last stroke's information";
+                var lastStroke = WPFInkCanvas.Strokes[WPFInkCanvas.Strokes.Count - 1];
+                PasteFromClipboardTextBox.Text = lastStroke.GetBezierStylusPoints()[0].X.ToString() + " " + lastStroke.GetBezierStylusPoints()[0].Y.ToString() + " " + lastStroke.DrawingAttributes.Width.ToString() + " " + lastStroke.DrawingAttributes.Height.ToString() + " last stroke's information";
                 var strokes = new StrokeCollection();
                 strokes.Add(WPFInkCanvas.Strokes[WPFInkCanvas.Strokes.Count - 1]);
                 WPFInkCanvas.Select(strokes);
