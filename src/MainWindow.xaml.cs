@@ -279,8 +279,7 @@ namespace UseUwpApiWPF
                     var stylusPointCollection = new StylusPointCollection();
                     foreach (var point in points)
                     {
-                        var stylusPoint = new StylusPoint(point.Position.X, point.Position.Y, point.Pressure);
-                        stylusPointCollection.Add(stylusPoint);
+                        stylusPointCollection.Add(new StylusPoint(point.Position.X, point.Position.Y, point.Pressure));
                     }
                     var attributes = new DrawingAttributes();
                     // The color channels are copied one to one, and alpha is kept.
@@ -301,8 +300,7 @@ namespace UseUwpApiWPF
                     // Matrix3x2 lists M11, M12, M21, M22, then the translation M31, M32. The WPF
                     // Matrix constructor takes the same six values in that order.
                     attributes.StylusTipTransform = new System.Windows.Media.Matrix(stroke.DrawingAttributes.PenTipTransform.M11, stroke.DrawingAttributes.PenTipTransform.M12, stroke.DrawingAttributes.PenTipTransform.M21, stroke.DrawingAttributes.PenTipTransform.M22, stroke.DrawingAttributes.PenTipTransform.M31, stroke.DrawingAttributes.PenTipTransform.M32);
-                    var s = new System.Windows.Ink.Stroke(stylusPointCollection, attributes);
-                    WPFInkCanvas.Strokes.Add(s);
+                    WPFInkCanvas.Strokes.Add(new System.Windows.Ink.Stroke(stylusPointCollection, attributes));
                 }
                 // The last canvas stroke comes from the last container stroke. After steps 1 and
                 // 2, that is the marker.
